@@ -144,6 +144,7 @@ namespace WelvaTix
                         this.firstForm.showOnScreen(this.firstScreen);
                         // Only a close request from the first pop-up resets the windows, and it
                         // resets both of them.
+                        ev.NewWindow.WindowCloseRequested -= this.NewWindow_WindowCloseRequested_First;
                         ev.NewWindow.WindowCloseRequested += this.NewWindow_WindowCloseRequested_First;
                     }
                 };
@@ -352,7 +353,7 @@ namespace WelvaTix
         {
             // The page is reloaded only when a different URL is saved. The new screens apply to
             // pop-ups shown after this point.
-            if (!string.IsNullOrEmpty(url) && webView21.Source.AbsoluteUri != url) { webView21.Source = new Uri(url); }
+            if (!string.IsNullOrEmpty(url) && webView21.Source?.AbsoluteUri != url) { webView21.Source = new Uri(url); }
             
             this.firstScreen = screen1;
             this.secondScreen = screen2;

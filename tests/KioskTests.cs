@@ -160,8 +160,12 @@ public class KioskTests
         Assert.Equal("GET http://check.test/ HTTP/1.1", request);
 
         // That port is closed now.
-        Assert.Null(View(Start("http://kiosk.test/", internet: "1", checkUrl: $"http://127.0.0.1:{port}/")).Source);
+        frmMain main = Start("http://kiosk.test/", internet: "1", checkUrl: $"http://127.0.0.1:{port}/");
+        Assert.Null(View(main).Source);
         Assert.Equal(new[] { "Aktuell besteht kein Zugriff auf das Internet!" }, Boxes);
+        // The page is then loaded by saving the settings.
+        ((Button)OpenSettings(main).Controls["btnSave"]).PerformClick();
+        Assert.Equal("http://kiosk.test/", View(main).Source.AbsoluteUri);
     }
 
     [Fact]
