@@ -23,7 +23,7 @@ namespace WelvaTix
             public bool PassThrough { get; set; } = true;
         }
 
-        public void Acticate()
+        public void Activate()
         {
             Application.RemoveMessageFilter(this);
             Application.AddMessageFilter(this);

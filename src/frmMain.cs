@@ -248,7 +248,7 @@ namespace WelvaTix
         /// </summary>
         protected override void OnActivated(EventArgs e)
         {
-            hook.Acticate();
+            hook.Activate();
         }
 
         protected override void OnDeactivate(EventArgs e)
