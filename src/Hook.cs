@@ -16,7 +16,7 @@ namespace WelvaTix
 
         public class KeyboardHookEventArgs
         {
-            public int KeyCode { get; set; }
+            public Keys KeyCode { get; set; }
             public bool IsAlt { get; set; }
             public bool IsKeyUp { get; set; }
             /// <summary>False swallows the key.</summary>
@@ -39,7 +39,7 @@ namespace WelvaTix
             if (KeyAction == null || (m.Msg != WM_KEYDOWN && m.Msg != WM_KEYUP && m.Msg != WM_SYSKEYDOWN && m.Msg != WM_SYSKEYUP)) { return false; }
 
             KeyboardHookEventArgs e = new KeyboardHookEventArgs();
-            e.KeyCode = (int)m.WParam;
+            e.KeyCode = (Keys)(int)m.WParam;
             e.IsAlt = m.Msg == WM_SYSKEYDOWN || m.Msg == WM_SYSKEYUP;
             e.IsKeyUp = m.Msg == WM_KEYUP || m.Msg == WM_SYSKEYUP;
             KeyAction(e);

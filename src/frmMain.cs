@@ -170,9 +170,9 @@ namespace WelvaTix
         {
             try
             {
-                // Virtual key 83 is S and 122 is F11. Alt+S opens the settings window on key-up.
+                // Alt+S opens the settings window on key-up.
                 // The key-down is swallowed as well, so neither half reaches the page.
-                if (e.IsAlt == true && e.KeyCode == 83 && e.IsKeyUp == true)
+                if (e.IsAlt == true && e.KeyCode == Keys.S && e.IsKeyUp == true)
                 {
                     frmSettings f = new frmSettings();
                     f.OnSaveSettings += new frmSettings.SaveAction(this.Form_OnSaveSettings);
@@ -180,9 +180,9 @@ namespace WelvaTix
 
                     e.PassThrough = false;
                 } 
-                if (e.IsAlt == true && e.KeyCode == 83 && e.IsKeyUp == false) { e.PassThrough = false; } 
+                if (e.IsAlt == true && e.KeyCode == Keys.S && e.IsKeyUp == false) { e.PassThrough = false; } 
 
-                if (e.IsAlt == true && e.KeyCode == 122 && e.IsKeyUp == true)
+                if (e.IsAlt == true && e.KeyCode == Keys.F11 && e.IsKeyUp == true)
                 {
                     // When true, the pop-ups are windowed with a tool border. When false, they are
                     // borderless and full-screen.
@@ -206,7 +206,7 @@ namespace WelvaTix
 
                     e.PassThrough = false;
                 } 
-                if (e.IsAlt == true && e.KeyCode == 122 && e.IsKeyUp == false) { e.PassThrough = false; }
+                if (e.IsAlt == true && e.KeyCode == Keys.F11 && e.IsKeyUp == false) { e.PassThrough = false; }
             }
             catch(Exception ex)
             {

@@ -75,18 +75,18 @@ public class KioskTests
 
     static string Log() => File.ReadAllText(Path.Combine(Dir, "log.txt"));
 
-    static bool Key(int message, int key)
+    static bool Key(int message, Keys key)
     {
-        Message m = Message.Create(IntPtr.Zero, message, (IntPtr)key, IntPtr.Zero);
+        Message m = Message.Create(IntPtr.Zero, message, (IntPtr)(int)key, IntPtr.Zero);
         return Application.FilterMessage(ref m);
     }
 
     static frmSettings OpenSettings(frmMain main)
     {
         main.Activate();
-        Pump(() => Key(0x104, 122));
-        Assert.True(Key(0x104, 83));
-        Assert.True(Key(0x105, 83));
+        Pump(() => Key(0x104, Keys.F11));
+        Assert.True(Key(0x104, Keys.S));
+        Assert.True(Key(0x105, Keys.S));
         return Application.OpenForms.OfType<frmSettings>().Single();
     }
 
@@ -232,20 +232,20 @@ public class KioskTests
         frmMain main = Start("http://kiosk.test/");
         Form[] popups = { (Form)Private(main, "firstForm"), (Form)Private(main, "secondForm") };
         main.Activate();
-        Pump(() => Key(0x104, 122));
-        Assert.True(Key(0x105, 122));
+        Pump(() => Key(0x104, Keys.F11));
+        Assert.True(Key(0x105, Keys.F11));
         Assert.All(popups, p => Assert.Equal(FormBorderStyle.FixedToolWindow, p.FormBorderStyle));
         Assert.All(popups, p => Assert.Equal(FormWindowState.Normal, Private(p, "window_state")));
-        Assert.True(Key(0x105, 122));
+        Assert.True(Key(0x105, Keys.F11));
         Assert.All(popups, p => Assert.Equal(FormBorderStyle.None, p.FormBorderStyle));
         Assert.All(popups, p => Assert.Equal(FormWindowState.Maximized, Private(p, "window_state")));
-        Assert.False(Key(0x104, 65));
-        Assert.False(Key(0x101, 83));
+        Assert.False(Key(0x104, Keys.A));
+        Assert.False(Key(0x101, Keys.S));
 
         frmSettings settings = OpenSettings(main);
         settings.Activate();
-        Pump(() => !Key(0x104, 122));
-        Assert.False(Key(0x105, 83));
+        Pump(() => !Key(0x104, Keys.F11));
+        Assert.False(Key(0x105, Keys.S));
         Assert.Same(settings, Application.OpenForms.OfType<frmSettings>().Single());
     }
 
