@@ -268,9 +268,9 @@ namespace WelvaTix
                 {
                     if (!string.IsNullOrEmpty(proxyUrl)) { client.Proxy = GetProxy(proxyUrl); }
 
-                    string saveStuff = client.DownloadString(url);
+                    string response = client.DownloadString(url);
 
-                    if (!string.IsNullOrEmpty(saveStuff)) { return true; }
+                    if (!string.IsNullOrEmpty(response)) { return true; }
                 }
             }
             catch (Exception ex)
@@ -310,7 +310,7 @@ namespace WelvaTix
                             // A port that is missing or not a number leaves the port at 80.
                             if (server.Contains(":")) { string[] x = server.Split(':'); try { server = x[0]; } catch { } try { port = Convert.ToInt32(x[1]); } catch { } }
 
-                            if (!String.IsNullOrEmpty(user)) { Uri newUri = new Uri(string.Format("http://{0}:{1}", server, port)); myCreds = new NetworkCredential(user, passwd); myProxy = new WebProxy(newUri, false, (string[])null, myCreds); }
+                            if (!String.IsNullOrEmpty(user)) { Uri newUri = new Uri(string.Format("http://{0}:{1}", server, port)); myCreds = new NetworkCredential(user, passwd); myProxy = new WebProxy(newUri, false, null, myCreds); }
                             else { myProxy = new WebProxy(new Uri(string.Format("http://{0}:{1}", server, port))); }
                         }
 
